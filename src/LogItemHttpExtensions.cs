@@ -16,6 +16,11 @@ namespace Autodesk.Dorvanex.Net.Http
     public static class LogItemHttpExtensions
     {
         /// <summary>
+        ///     The address of the metadata service that SetOriginServer asks for the host name.
+        /// </summary>
+        public static string OriginServerMetadataUrl { get; set; } = "http://169.254.169.254/latest/meta-data/local-hostname";
+
+        /// <summary>
         ///     Logs HTTP request information.
         /// </summary>
         /// <param name="item">The item.</param>
@@ -262,7 +267,7 @@ namespace Autodesk.Dorvanex.Net.Http
             string originServer;
             try
             {
-                var req = WebRequest.Create("http://169.254.169.254/latest/meta-data/local-hostname");
+                var req = WebRequest.Create(OriginServerMetadataUrl);
                 // The short timeout keeps startup delay to about one second when no metadata
                 // service answers.
                 req.Timeout = 1000;
