@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Net;
 using System.Net.Http;
 using System.Text;
@@ -20,7 +21,7 @@ namespace Autodesk.Dorvanex.Net.Http.Tests
             var metadata = await base.MarshalAsync(input).ConfigureAwait(false);
             metadata.Method = HttpMethod.Put;
             metadata.Path = "notes/first note";
-            metadata.Parameters["lang"] = new System.Collections.Generic.HashSet<string> { "en" };
+            metadata.Parameters["lang"] = new HashSet<string> { "en" };
             metadata.Content = new ByteArrayContent(Encoding.UTF8.GetBytes(input.Text));
             metadata.ContentHeaders["Content-Type"] = "text/plain";
             return metadata;
