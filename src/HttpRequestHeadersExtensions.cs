@@ -208,10 +208,10 @@ namespace Autodesk.Dorvanex.Net.Http
         /// <returns></returns>
         public static int GetXForwardedPort(this HttpRequestHeaders headers)
         {
-            // -1 means absent. A port value that is present but not numeric throws from the
-            // generic TryGetValue rather than returning -1.
-            var port = -1;
-            if (headers.TryGetValue("X-Forwarded-Port", out port))
+            // -1 means absent, or a value that is not a single number.
+            string value;
+            int port;
+            if (headers.TryGetValue("X-Forwarded-Port", out value) && int.TryParse(value, out port))
             {
                 return port;
             }

@@ -271,7 +271,11 @@ namespace Autodesk.Dorvanex.Net.Http
                 // The short timeout keeps startup delay to about one second when no metadata
                 // service answers.
                 req.Timeout = 1000;
-                originServer = new StreamReader(req.GetResponse().GetResponseStream()).ReadToEnd();
+                using (var response = req.GetResponse())
+                using (var reader = new StreamReader(response.GetResponseStream()))
+                {
+                    originServer = reader.ReadToEnd();
+                }
             }
             catch (Exception)
             {

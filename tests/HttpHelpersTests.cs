@@ -49,6 +49,9 @@ namespace Autodesk.Dorvanex.Net.Http.Tests
             Assert.Null(empty.GetXForwardedFor());
             Assert.Equal(8443, full.GetXForwardedPort());
             Assert.Equal(-1, empty.GetXForwardedPort());
+            var chained = new HttpRequestMessage().Headers;
+            chained.Add("X-Forwarded-Port", "443, 8443");
+            Assert.Equal(-1, chained.GetXForwardedPort());
             Assert.Equal("batch", full.GetConsumerSource());
         }
 
