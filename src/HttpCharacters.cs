@@ -18,23 +18,23 @@ namespace Autodesk.Dorvanex.Net.Http
             }
 
             // remove the separators: "(),/:;<=>?@[\]{}
-            _validTokenChars[(int)'('] = false;
-            _validTokenChars[(int)')'] = false;
-            _validTokenChars[(int)'<'] = false;
-            _validTokenChars[(int)'>'] = false;
-            _validTokenChars[(int)'@'] = false;
-            _validTokenChars[(int)','] = false;
-            _validTokenChars[(int)';'] = false;
-            _validTokenChars[(int)':'] = false;
-            _validTokenChars[(int)'\\'] = false;
-            _validTokenChars[(int)'"'] = false;
-            _validTokenChars[(int)'/'] = false;
-            _validTokenChars[(int)'['] = false;
-            _validTokenChars[(int)']'] = false;
-            _validTokenChars[(int)'?'] = false;
-            _validTokenChars[(int)'='] = false;
-            _validTokenChars[(int)'{'] = false;
-            _validTokenChars[(int)'}'] = false;
+            _validTokenChars['('] = false;
+            _validTokenChars[')'] = false;
+            _validTokenChars['<'] = false;
+            _validTokenChars['>'] = false;
+            _validTokenChars['@'] = false;
+            _validTokenChars[','] = false;
+            _validTokenChars[';'] = false;
+            _validTokenChars[':'] = false;
+            _validTokenChars['\\'] = false;
+            _validTokenChars['"'] = false;
+            _validTokenChars['/'] = false;
+            _validTokenChars['['] = false;
+            _validTokenChars[']'] = false;
+            _validTokenChars['?'] = false;
+            _validTokenChars['='] = false;
+            _validTokenChars['{'] = false;
+            _validTokenChars['}'] = false;
         }
 
         public static bool IsValidToken(char c)
