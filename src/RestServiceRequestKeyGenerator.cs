@@ -148,7 +148,7 @@ namespace Autodesk.Dorvanex.Net.Http
             ClaimsPrincipal currentPrincipal = ClaimsPrincipal.Current;
             if (currentPrincipal != null)
             {
-                userContextClaim = currentPrincipal.Claims.FirstOrDefault(c => c.Type == "http://schemas.xmlsoap.org/ws/2005/05/identity/claims/nameidentifier");
+                userContextClaim = currentPrincipal.Claims.FirstOrDefault(c => c.Type == ClaimTypes.NameIdentifier);
             }
             
             // The user header wins over the name-identifier claim.
