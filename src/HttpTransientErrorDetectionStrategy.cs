@@ -52,8 +52,7 @@ namespace Autodesk.Dorvanex.Net.Http
 
             // Transport-level HttpRequestExceptions, such as connection failures, are always
             // retried.
-            var transient = ex as HttpRequestException;
-            if (transient != null)
+            if (ex is HttpRequestException)
             {
                 return true;
             }
