@@ -296,9 +296,9 @@ namespace Autodesk.Dorvanex.Net.Http
             var sb = new StringBuilder();
             sb.Append("{");
             var list = new List<string>();
-            foreach (var header in value)
+            foreach (var parameter in value)
             {
-                list.Add($"{header.Key}={header.Value}");
+                list.Add($"{parameter.Key}={parameter.Value}");
             }
             sb.Append(string.Join("&", list));
             sb.Append("}");
